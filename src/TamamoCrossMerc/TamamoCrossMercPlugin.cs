@@ -21,7 +21,6 @@ using MonoMod.RuntimeDetour;
 using MonoMod.RuntimeDetour.HookGen;
 using System.Collections;
 using UnityEngine.AddressableAssets;
-using RoR2.Skills;
 using RuneFoxMods.DynamicSkins;
 using BepInEx.Logging;
 
