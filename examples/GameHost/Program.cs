@@ -135,7 +135,7 @@ namespace GameHost
 
 		private static void Print(ExpressionController expressions)
 		{
-			Console.WriteLine(string.Join(", ", expressions.playing.OrderBy(p => p.Key).Select(p => $"layer {p.Key}: {p.Value.animation.blendShapeName} ({p.Value.animation.priority})")));
+			Console.WriteLine(expressions.playing.Count == 0 ? "nothing plays" : string.Join(", ", expressions.playing.OrderBy(p => p.Key).Select(p => $"layer {p.Key}: {p.Value.animation.blendShapeName} ({p.Value.animation.priority})")));
 		}
 	}
 }
