@@ -16,7 +16,7 @@ namespace MonoMod.RuntimeDetour
 	public class Hook
 	{
 		private static readonly Harmony harmony = new Harmony("MonoMod.RuntimeDetour");
-		private static readonly Dictionary<MethodBase, Delegate> hooks = new Dictionary<MethodBase, Delegate>();
+		private static readonly Dictionary<MethodBase, (Delegate target, Delegate orig)> hooks = new Dictionary<MethodBase, (Delegate, Delegate)>();
 		/// <summary>
 		/// Set by orig just before it calls the method again, so the prefix lets the body run once.
 		/// </summary>
@@ -32,7 +32,7 @@ namespace MonoMod.RuntimeDetour
 
 		public void Apply()
 		{
-			hooks[method] = target;
+			hooks[method] = (target, Orig(target.Method.GetParameters()[0].ParameterType, method));
 			var prefix = ((MethodInfo)method).ReturnType == typeof(void) ? nameof(VoidPrefix) : nameof(Prefix);
 			harmony.Patch(method, new HarmonyMethod(typeof(Hook).GetMethod(prefix, BindingFlags.NonPublic | BindingFlags.Static)));
 		}
@@ -50,8 +50,7 @@ namespace MonoMod.RuntimeDetour
 				callingOriginal = false;
 				return true;
 			}
-			var target = hooks[__originalMethod];
-			var orig = Orig(target.Method.GetParameters()[0].ParameterType, __originalMethod);
+			var (target, orig) = hooks[__originalMethod];
 			__result = target.DynamicInvoke(new[] { orig, __instance }.Concat(__args).ToArray());
 			return false;
 		}
