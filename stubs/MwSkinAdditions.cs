@@ -237,6 +237,7 @@ namespace MwSkinAdditions
 	/// </summary>
 	public class ExpressionController : MonoBehaviour
 	{
+		private static readonly System.Random random = new System.Random();
 		public CharacterBody characterBody;
 		public BlendShapeAnimation[] blinkAnimations = new BlendShapeAnimation[0];
 		public IdleAnimation[] idleAnimations = new IdleAnimation[0];
@@ -244,6 +245,10 @@ namespace MwSkinAdditions
 		/// What plays on each layer, with the Time.time it started.
 		/// </summary>
 		public readonly Dictionary<int, (BlendShapeAnimation animation, float startTime)> playing = new Dictionary<int, (BlendShapeAnimation, float)>();
+		/// <summary>
+		/// The Time.time from which the next blink plays.
+		/// </summary>
+		public float nextBlinkTime;
 
 		public void TryPlayAnimation(BlendShapeAnimation animation)
 		{
@@ -254,14 +259,23 @@ namespace MwSkinAdditions
 		}
 
 		/// <summary>
-		/// The frame: ends animations whose time is up, then plays each idle set whose condition
-		/// holds and ends those whose condition failed when they end with it.
+		/// The frame: ends animations whose time is up, blinks when the next blink time is reached,
+		/// then plays each idle set whose condition holds and ends those whose condition failed when
+		/// they end with it.
 		/// </summary>
 		public void Update()
 		{
 			foreach (var ended in playing.Where(p => Time.time >= p.Value.startTime + p.Value.animation.animationTime + p.Value.animation.hold + p.Value.animation.fadeOut).ToList())
 			{
 				playing.Remove(ended.Key);
+			}
+			if (Time.time >= nextBlinkTime)
+			{
+				foreach (var animation in blinkAnimations)
+				{
+					TryPlayAnimation(animation);
+				}
+				nextBlinkTime = Time.time + 2f + (float)random.NextDouble() * 4f;
 			}
 			foreach (var idle in idleAnimations)
 			{

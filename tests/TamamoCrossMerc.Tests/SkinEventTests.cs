@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GameHost;
 using MwSkinAdditions;
@@ -73,6 +74,21 @@ namespace TamamoCrossMerc.Tests
 			Assert.Equal((0.72f, -0.05f), (sword.parent.parent.parent.localScale.x, sword.localPosition.y));
 			Assert.Null(model.Find(Game.Chest + "/SwingCenter/SwordBase"));
 			Assert.Equal((0.242322f, 0.1344895f), (model.Find(Game.Chest + "/neck").localPosition.y, model.Find(Game.Chest + "/neck/head").localPosition.y));
+		}
+
+		[Fact]
+		public void SkinBlinksEveryFewSecondsAtFullHealthOutOfCombat()
+		{
+			var starts = new HashSet<float>();
+			for (var frame = 0; frame < 200; frame++)
+			{
+				Frame(0.05f);
+				if (body.GetComponent<ExpressionController>().playing.TryGetValue(-1, out var playing) && playing.animation.blendShapeName == "EyesBlink")
+				{
+					starts.Add(playing.startTime);
+				}
+			}
+			Assert.True(starts.Count >= 2);
 		}
 
 		[Fact]
