@@ -79,7 +79,11 @@ namespace GameHost
 			Step("a holdout zone charged", body, () => GlobalEventManager.onHoldoutZoneCharged(characterBody));
 			Step("utility skill", body, () => GlobalEventManager.onSkillUsed(characterBody, SkillSlot.Utility));
 			Step("special skill", body, () => GlobalEventManager.onSkillUsed(characterBody, SkillSlot.Special));
-			Step("Mithrix defeated", body, () => GlobalEventManager.onMithrixDefeated(characterBody));
+			Step("Mithrix defeated, once the special line has ended", body, () =>
+			{
+				Time.time += 0.5f;
+				GlobalEventManager.onMithrixDefeated(characterBody);
+			});
 			Step("death, 5 s after the last step", body, () =>
 			{
 				Time.time += 5f;
