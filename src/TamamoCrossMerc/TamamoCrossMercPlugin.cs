@@ -520,8 +520,9 @@ namespace TamamoCrossMerc
 				// The belt is the only entry that passes an AnimationCurve in the slot the others
 				// leave null. Its keys fall from about 0.997 at 0.05 to about 0.006 at 1.
 				// ClampForever on both ends holds the end values outside that range, so evaluating
-				// at 0 gives about 0.997 and at 1.5 about 0.006.
-				var DefTamamoCrossMercSp_Hi_Belt0_L_00DynamicBoneData = new DynamicBoneData(
+				// at 0 gives about 0.997 and at 1.5 about 0.006. The belt field must already have been
+				// created by InitializeModifications, or this assignment throws.
+				DefTamamoCrossMercSp_Hi_Belt0_L_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Hi_Belt0_L_00",
 				0.25f,
 				null,
@@ -552,13 +553,10 @@ namespace TamamoCrossMerc
 						)
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				// Assigned after construction, so the belt field must already have been created by
-				// InitializeModifications or this line throws.
-				DefTamamoCrossMercSp_Hi_Belt0_L_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Hi_Belt0_L_00DynamicBoneData;
 
 				// Repeats the belt's pelvis collider values; each entry builds its own collider
 				// data, so changing one copy leaves the tail and ribbon copies as they are.
-				var DefTamamoCrossMercSp_Hi_Tail0_B_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Hi_Tail0_B_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Hi_Tail0_B_00",
 				0.344f,
 				null,
@@ -586,11 +584,10 @@ namespace TamamoCrossMerc
 						)
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Hi_Tail0_B_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Hi_Tail0_B_00DynamicBoneData;
 
 				// The ears, Hair0, Hair2 and all jacket pieces pass empty collider lists; only the
 				// belt, tail, Hair4 pieces and ribbons carry colliders.
-				var DefTamamoCrossMercEar_01_LDynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercEar_01_LModification.dynamicBoneData = new DynamicBoneData(
 				"Ear_01_L",
 				0.1f,
 				null,
@@ -608,9 +605,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercEar_01_LModification.dynamicBoneData = DefTamamoCrossMercEar_01_LDynamicBoneData;
 
-				var DefTamamoCrossMercEar_01_RDynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercEar_01_RModification.dynamicBoneData = new DynamicBoneData(
 				"Ear_01_R",
 				0.1f,
 				null,
@@ -628,9 +624,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f), 
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercEar_01_RModification.dynamicBoneData = DefTamamoCrossMercEar_01_RDynamicBoneData;
 
-				var DefTamamoCrossMercSp_He_Hair0_C_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Hair0_C_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Hair0_C_00",
 				0.25f,
 				null,
@@ -648,9 +643,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Hair0_C_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Hair0_C_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_He_Hair2_L_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Hair2_L_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Hair2_L_00",
 				0.25f,
 				null,
@@ -668,9 +662,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Hair2_L_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Hair2_L_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_He_Hair2_R_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Hair2_R_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Hair2_R_00",
 				0.25f,
 				null,
@@ -688,11 +681,10 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Hair2_R_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Hair2_R_00DynamicBoneData;
 
 				// The Hair4 pieces carry a chest collider on the X direction, offset (0, 0.05,
 				// 0.1), with 0.25f and 1.2f; the ribbons reuse exactly these values.
-				var DefTamamoCrossMercSp_He_Hair4_C_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Hair4_C_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Hair4_C_00",
 				0.25f,
 				null,
@@ -720,9 +712,8 @@ namespace TamamoCrossMerc
 						)
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Hair4_C_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Hair4_C_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_He_Hair4_L_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Hair4_L_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Hair4_L_00",
 				0.25f,
 				null,
@@ -750,9 +741,8 @@ namespace TamamoCrossMerc
 						)
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Hair4_L_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Hair4_L_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_He_Hair4_R_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Hair4_R_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Hair4_R_00",
 				0.25f,
 				null,
@@ -780,11 +770,10 @@ namespace TamamoCrossMerc
 						)
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Hair4_R_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Hair4_R_00DynamicBoneData;
 
 				// The ribbons are the only entries with two colliders: the pelvis one used by the
 				// belt and tail, and the chest one used by Hair4.
-				var DefTamamoCrossMercSp_He_Ribbon0_L_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Ribbon0_L_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Ribbon0_L_00",
 				0.2f,
 				null,
@@ -820,9 +809,8 @@ namespace TamamoCrossMerc
 						)
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Ribbon0_L_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Ribbon0_L_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_He_Ribbon0_R_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_He_Ribbon0_R_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_He_Ribbon0_R_00",
 				0.2f,
 				null,
@@ -858,11 +846,10 @@ namespace TamamoCrossMerc
 						)
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_He_Ribbon0_R_00Modification.dynamicBoneData = DefTamamoCrossMercSp_He_Ribbon0_R_00DynamicBoneData;
 
 				// The back jacket pieces B, BL and BR pass 0.98f as the fifth argument, while the
 				// front and side pieces from FL onward pass 0.96f; all their other values match.
-				var DefTamamoCrossMercSp_Si_Jacket0_B_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_B_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_B_00",
 				0.261f,
 				null,
@@ -880,9 +867,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_B_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_B_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_BL_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_BL_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_BL_00",
 				0.261f,
 				null,
@@ -900,9 +886,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_BL_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_BL_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_BR_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_BR_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_BR_00",
 				0.261f,
 				null,
@@ -920,9 +905,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_BR_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_BR_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_FL_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_FL_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_FL_00",
 				0.261f,
 				null,
@@ -940,9 +924,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_FL_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_FL_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_FLL_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_FLL_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_FLL_00",
 				0.261f,
 				null,
@@ -960,9 +943,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_FLL_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_FLL_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_FR_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_FR_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_FR_00",
 				0.261f,
 				null,
@@ -980,9 +962,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_FR_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_FR_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_FRR_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_FRR_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_FRR_00",
 				0.261f,
 				null,
@@ -1000,9 +981,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_FRR_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_FRR_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_L_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_L_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_L_00",
 				0.261f,
 				null,
@@ -1020,9 +1000,8 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_L_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_L_00DynamicBoneData;
 
-				var DefTamamoCrossMercSp_Si_Jacket0_R_00DynamicBoneData = new DynamicBoneData(
+				DefTamamoCrossMercSp_Si_Jacket0_R_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_R_00",
 				0.261f,
 				null,
@@ -1040,7 +1019,6 @@ namespace TamamoCrossMerc
 				new Vector3(0.0f, 0.0f, 0.0f),
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
-				DefTamamoCrossMercSp_Si_Jacket0_R_00Modification.dynamicBoneData = DefTamamoCrossMercSp_Si_Jacket0_R_00DynamicBoneData;
 			}
 
 			/// <summary>
