@@ -538,9 +538,9 @@ namespace TamamoCrossMerc
 				0.03f,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>()
 				{
 					new DynamicBoneColliderData(
@@ -569,9 +569,9 @@ namespace TamamoCrossMerc
 				0.03f,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>()
 				{
 					new DynamicBoneColliderData(
@@ -600,9 +600,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -619,9 +619,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f), 
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero, 
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -638,9 +638,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -657,9 +657,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -676,9 +676,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -697,9 +697,9 @@ namespace TamamoCrossMerc
 				0.07f,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>()
 				{
 					new DynamicBoneColliderData(
@@ -726,9 +726,9 @@ namespace TamamoCrossMerc
 				0.07f,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>()
 				{
 					new DynamicBoneColliderData(
@@ -755,9 +755,9 @@ namespace TamamoCrossMerc
 				0.07f,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>()
 				{
 					new DynamicBoneColliderData(
@@ -786,9 +786,9 @@ namespace TamamoCrossMerc
 				0.02f,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>()
 				{
 					new DynamicBoneColliderData(
@@ -823,9 +823,9 @@ namespace TamamoCrossMerc
 				0.02f,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>()
 				{
 					new DynamicBoneColliderData(
@@ -862,9 +862,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -881,9 +881,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -900,9 +900,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -919,9 +919,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -938,9 +938,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -957,9 +957,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -976,9 +976,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -995,9 +995,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
@@ -1014,9 +1014,9 @@ namespace TamamoCrossMerc
 				0,
 				null,
 				0,
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
-				new Vector3(0.0f, 0.0f, 0.0f),
+				Vector3.zero,
+				Vector3.zero,
+				Vector3.zero,
 				new List<DynamicBoneColliderData>(),
 				new List<string>(), DynamicBone.FreezeAxis.None);
 			}
