@@ -137,7 +137,6 @@ namespace TamamoCrossMercPlugin
         public static void Init(object _, TamamoCrossMerc.TamamoCrossMercPlugin.SkinAddedArgs skinAddedArgs)
         {
             UpdateIDRS(skinAddedArgs.skinDef);
-            SkinDef skinDef = skinAddedArgs.skinDef;
             EventSubOptions eventSubOptions = new EventSubOptions
             {
                 boneTransformations = new[]
@@ -197,7 +196,7 @@ namespace TamamoCrossMercPlugin
             // ExpressionController. Their shapes have an infinite hold, so they stay until the
             // controller fades them out over 0.3. In this file each third-argument index goes with
             // one group of shape names: 0 with Eyes, 1 with Brows, 2 with Mouth and 3 with Ears.
-            EventSub eventSub = new EventSub(skinDef, eventSubOptions);
+            EventSub eventSub = new EventSub(skinAddedArgs.skinDef, eventSubOptions);
             eventSub.SkinAppliedLobby += HideLightsLobby;
             eventSub.SkinAppliedRun += HideLightsRun;
             // The two skin-applied light handlers are attached before Init; every other handler is
@@ -217,28 +216,28 @@ namespace TamamoCrossMercPlugin
             // test, and that it carries a VoiceController; otherwise no line is played.
             eventSub.TakeDamage += delegate (GameObject body, DamageReport damageReport)
             {
-                if (body && body.TryGetComponent(out MwSkinAdditions.VoiceController voiceController))
+                if (body && body.TryGetComponent(out VoiceController voiceController))
                 {
                     voiceController.TryPlayRandomUniqueSoundServer(damage, body, 0.3f);
                 }
             };
             eventSub.Death += delegate (GameObject body)
             {
-                if (body && body.TryGetComponent(out MwSkinAdditions.VoiceController voiceController))
+                if (body && body.TryGetComponent(out VoiceController voiceController))
                 {
                     voiceController.TryPlayRandomUniqueSoundServer(death, body, 1f);
                 }
             };
             eventSub.Death += delegate (GameObject body)
             {
-                if (body && body.TryGetComponent(out MwSkinAdditions.VoiceController voiceController))
+                if (body && body.TryGetComponent(out VoiceController voiceController))
                 {
                     voiceController.TryPlayRandomUniqueSoundServer(death, body, 1f);
                 }
             };
             eventSub.MithrixDefeat += delegate (GameObject body)
             {
-                if (body && body.TryGetComponent(out MwSkinAdditions.VoiceController voiceController))
+                if (body && body.TryGetComponent(out VoiceController voiceController))
                 {
                     voiceController.TryPlayRandomUniqueSoundServer(mithrixDefeat, body, 1f);
                 }
@@ -255,7 +254,7 @@ namespace TamamoCrossMercPlugin
             };
             eventSub.UseSpecial += delegate (GameObject body)
             {
-                if (body && body.TryGetComponent(out MwSkinAdditions.VoiceController voiceController))
+                if (body && body.TryGetComponent(out VoiceController voiceController))
                 {
                     voiceController.TryPlayRandomUniqueSoundServer(special, body, 0.33f);
                 }
@@ -264,7 +263,7 @@ namespace TamamoCrossMercPlugin
             // lines use.
             eventSub.SkinAppliedLobby += delegate (GameObject body)
             {
-                if (body && body.TryGetComponent(out MwSkinAdditions.VoiceController voiceController))
+                if (body && body.TryGetComponent(out VoiceController voiceController))
                 {
                     voiceController.TryPlayRandomSound(skinAppliedLobby, body, 1f);
                 }
