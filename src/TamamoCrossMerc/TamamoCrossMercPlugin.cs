@@ -847,7 +847,7 @@ namespace TamamoCrossMerc
 				},
 				new List<string>(), DynamicBone.FreezeAxis.None);
 
-				// The back jacket pieces B, BL and BR pass 0.98f as the fifth argument, while the
+				// The back jacket pieces B, BL and BR pass 0.98f as the sixth argument, while the
 				// front and side pieces from FL onward pass 0.96f; all their other values match.
 				DefTamamoCrossMercSp_Si_Jacket0_B_00Modification.dynamicBoneData = new DynamicBoneData(
 				"Sp_Si_Jacket0_B_00",
